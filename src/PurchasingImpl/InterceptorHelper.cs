@@ -39,7 +39,7 @@ namespace TrackIt.Business.Purchasing.PurchasingImpl
                         {
                             // Read configuration for interceptor class
                             string interceptorClassName = null;
-                            interceptorClassName = ConfigurationManager.DeploymentSpec.InterceptorClass;
+                            interceptorClassName = Purchasing.ConfigurationManager.DeploymentSpec.InterceptorClass;
 
                             // An empty or missing setting leaves the type null, so the default
                             // hook is used.
