@@ -41,6 +41,27 @@ namespace TrackIt.Business.Purchasing.Tests
         }
 
         [Fact]
+        public void LifecycleCallsBehaveAsDocumented()
+        {
+            PurchasingLocal component = Start(Alice);
+            component.Host = "elsewhere";
+            component.Port = 80;
+            component.OnRegister();
+            component.OnReinit(Alice);
+            component.OnRelease();
+
+            Assert.Equal(Environment.MachineName, component.Host);
+            Assert.Equal(-1, component.Port);
+            Assert.Equal("Purchasing", component.GetInstanceInformation().Name);
+            Assert.Equal("TrackIt.Business.Purchasing.PurchasingImpl.PurchasingImpl", component.GetInstanceInformation().ImplementationClass);
+            Assert.True(component.GetNextPurchaseOrderNumber(Session) > 0);
+
+            component.Dispose();
+            component.Dispose();
+            Assert.Throws<PurchasingException>(() => component.GetNextPurchaseOrderNumber(Session));
+        }
+
+        [Fact]
         public void DeletingOrdersWithoutTheRightIsRefused()
         {
             using (PurchasingLocal bobs = Start(Bob))
