@@ -12,7 +12,7 @@ namespace TrackIt.Core.Configuration
     /// </summary>
     public static class SettingsFile
     {
-        public const string FileName = "Purchasing.config.xml";
+        private const string FileName = "Purchasing.config.xml";
 
         private static readonly string Folder = Path.GetDirectoryName(typeof(SettingsFile).Assembly.Location);
         private static readonly Lazy<XElement> Root = new Lazy<XElement>(() => XElement.Load(ResolvePath(FileName)));

@@ -162,6 +162,16 @@ namespace TrackIt.Core.DAO.Common
             return found;
         }
 
+        protected static TCollection Collect<TCollection>(IEnumerable<T> found) where TCollection : ICollection<T>, new()
+        {
+            TCollection collection = new TCollection();
+            foreach (T businessObject in found)
+            {
+                collection.Add(businessObject);
+            }
+            return collection;
+        }
+
         protected virtual void Track(DBSession session, T businessObject)
         {
             session.Track(RowKey(businessObject.Id), businessObject, db => Write(db, businessObject));

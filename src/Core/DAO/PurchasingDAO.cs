@@ -43,12 +43,7 @@ namespace TrackIt.Core.DAO.Purchasing
 
         public PurchaseOrderCollection GetAll(DBSession session)
         {
-            PurchaseOrderCollection orders = new PurchaseOrderCollection();
-            foreach (PurchaseOrder order in Select(session, null))
-            {
-                orders.Add(order);
-            }
-            return orders;
+            return Collect<PurchaseOrderCollection>(Select(session, null));
         }
 
         public PurchaseOrderInfoCollection GetAllInfos(DBSession session)
@@ -68,12 +63,7 @@ namespace TrackIt.Core.DAO.Purchasing
 
         public PurchaseOrderCollection GetPurchaseOrderByNumber(DBSession session, string purchaseOrderNumber)
         {
-            PurchaseOrderCollection orders = new PurchaseOrderCollection();
-            foreach (PurchaseOrder order in Select(session, "PONUM = @p0", purchaseOrderNumber))
-            {
-                orders.Add(order);
-            }
-            return orders;
+            return Collect<PurchaseOrderCollection>(Select(session, "PONUM = @p0", purchaseOrderNumber));
         }
 
         /// <summary>
@@ -352,13 +342,8 @@ namespace TrackIt.Core.DAO.Purchasing
 
         private LineItemCollection Attached(DBSession session, List<LineItem> lines)
         {
-            LineItemCollection collection = new LineItemCollection();
-            foreach (LineItem line in lines)
-            {
-                AttachToOrder(session, line);
-                collection.Add(line);
-            }
-            return collection;
+            lines.ForEach(line => AttachToOrder(session, line));
+            return Collect<LineItemCollection>(lines);
         }
 
         /// <summary>

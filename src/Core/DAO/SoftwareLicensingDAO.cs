@@ -55,12 +55,7 @@ namespace TrackIt.Core.DAO.SoftwareLicensing
 
         public SoftwareLicenseCollection FindByPurchaseOrderNumber(DBSession session, string purchaseOrderNumber)
         {
-            SoftwareLicenseCollection licenses = new SoftwareLicenseCollection();
-            foreach (SoftwareLicense license in Select(session, "PONUM = @p0", purchaseOrderNumber))
-            {
-                licenses.Add(license);
-            }
-            return licenses;
+            return Collect<SoftwareLicenseCollection>(Select(session, "PONUM = @p0", purchaseOrderNumber));
         }
 
         protected override SoftwareLicense Read(DBSession session, DataRow row)

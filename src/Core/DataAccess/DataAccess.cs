@@ -15,7 +15,7 @@ namespace TrackIt.Core.DataAccess
     /// </summary>
     public static class DataAccessFactory
     {
-        public const string SchemaFileName = "Purchasing.schema.sql";
+        private const string SchemaFileName = "Purchasing.schema.sql";
 
         private static readonly Lazy<string> ConnectionString = new Lazy<string>(PrepareDatabase);
 

@@ -20,10 +20,5 @@ namespace TrackIt.Framework.ErrorHandling
         public string Name { get; private set; }
 
         public string MessageFormat { get; private set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }
