@@ -483,8 +483,8 @@ namespace TrackIt.Business.Purchasing
 
                 PurchasingProductRelationship productRelationship = null;
 
-                // A missing product relationship is not an error here. Only the license branch
-                // checks for it and throws.
+                // A missing product relationship is not an error here. The license and inventory
+                // branches check for it and throw.
                 try
                 {
                     productRelationship = PurchasingProductRelationshipDAO.Instance().Get(session,
@@ -605,6 +605,14 @@ namespace TrackIt.Business.Purchasing
 
                 if (lineItem.ShouldCreateTrackedItems)
                 {
+                    if (productRelationship == null)
+                    {
+                        throw new LineItemReceiveException(
+                            PurchasingErrorCode.NoMatchingProductAssociatedWithLineItem,
+                            lineItem.ProductInformation.Name,
+                            lineItem.ProductInformation.Type);
+                    }
+
                     // Creates one inventory item per unit received. The item's product,
                     // manufacturer, type and vendor come from the product relationship; the part
                     // number and price come from the line item.
@@ -771,12 +779,6 @@ namespace TrackIt.Business.Purchasing
                     newOrder.ReceivedDate = null;
                     newOrder.Number = GetNextPurchaseOrderNumber(session).ToString();
 
-                    // The copy is stored here, before its line items are cleared or reset. Its Id
-                    // is read only after this call.
-                    PurchaseOrderDAO.Instance().CreateAndLoad(session, newOrder);
-
-                    ids.Add(newOrder.Id);
-
                     // With no line items the total has to be worked out again. Otherwise the copy
                     // would keep the original order's total.
                     if (!copyLineItems)
@@ -795,6 +797,12 @@ namespace TrackIt.Business.Purchasing
                             line.PurchaseOrderNumber = newOrder.Number;
                         }
                     }
+
+                    // The copy is stored only after its line items are cleared or reset. Its Id
+                    // is read only after this call.
+                    PurchaseOrderDAO.Instance().CreateAndLoad(session, newOrder);
+
+                    ids.Add(newOrder.Id);
                 }
 
                 // Each attachment is copied once, to every new order at the same time, so

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Loader;
 
 using TrackIt.Business.Purchasing;
 using TrackIt.Business.Purchasing.PurchasingImpl;
@@ -59,6 +61,26 @@ namespace TrackIt.Business.Purchasing.Tests
             component.Dispose();
             component.Dispose();
             Assert.Throws<PurchasingException>(() => component.GetNextPurchaseOrderNumber(Session));
+        }
+
+        /// <summary>
+        /// A fresh copy of the component, as in a new host process, whose settings name an
+        /// interceptor class that does not exist: every start fails, not only the first.
+        /// </summary>
+        [Fact]
+        public void AnInterceptorClassThatCannotBeLoadedFailsEveryStart()
+        {
+            Assembly fresh = new AssemblyLoadContext("host", true).LoadFromAssemblyPath(typeof(PurchasingLocal).Assembly.Location);
+            object spec = fresh.GetType("TrackIt.Business.Purchasing.Purchasing+ConfigurationManager").GetProperty("DeploymentSpec").GetValue(null);
+            spec.GetType().GetProperty("InterceptorClass").SetValue(spec, "TrackIt.NoSuchInterceptor");
+            object credentials = Activator.CreateInstance(fresh.GetType("TrackIt.Core.Credential.SecurityCredentials"), "alice", new string[0]);
+
+            for (int start = 1; start <= 2; start++)
+            {
+                object component = Activator.CreateInstance(fresh.GetType(typeof(PurchasingLocal).FullName));
+                TargetInvocationException failed = Assert.Throws<TargetInvocationException>(() => component.GetType().GetMethod("OnInit").Invoke(component, new[] { credentials }));
+                Assert.Equal(typeof(PurchasingException).FullName, failed.InnerException.GetType().FullName);
+            }
         }
 
         [Fact]

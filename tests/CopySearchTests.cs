@@ -25,6 +25,7 @@ namespace TrackIt.Business.Purchasing.Tests
             PurchaseOrder original = StoredOrderWithAttachment();
 
             IdCollection ids = Component.CopyPurchaseOrder(Session, original.Id, 2, true);
+            Assert.Equal(0, Component.GetPurchaseOrder(new DBSession(Bob), ids[0]).LineItems[0].ItemsReceivedCount);
             SaveAndReopen();
 
             AssertCopies(ids, original.Number, true);
@@ -39,6 +40,7 @@ namespace TrackIt.Business.Purchasing.Tests
             Assert.True(Component.GetPurchaseOrder(Session, original.Id, true).WasLocked);
 
             IdCollection ids = Component.CopyPurchaseOrder(Session, original.Id, 2, false);
+            Assert.Empty(Component.GetPurchaseOrder(new DBSession(Bob), ids[0]).LineItems);
             SaveAndReopen();
 
             AssertCopies(ids, original.Number, false);

@@ -11,7 +11,7 @@ namespace TrackIt.Business.Purchasing.PurchasingImpl
         #region Private Static Members
 
         private static object _interceptorCreationLock = new object();
-        private static bool _interceptorClassInitialized = false;
+        private static volatile bool _interceptorClassInitialized = false;
         private static Type _interceptorClassReflectedType;
 
         #endregion
@@ -30,11 +30,9 @@ namespace TrackIt.Business.Purchasing.PurchasingImpl
                 {
                     if (_interceptorClassInitialized == false)
                     {
-                        // The flag is set before loading, so a failed load throws only on the
-                        // first call; later calls see it set, find no type and use the default
-                        // hook.
-                        _interceptorClassInitialized = true;
-
+                        // The flag is set only after the type is resolved, so other threads
+                        // never see it set with the type still missing, and a failed load throws
+                        // again on every call.
                         try
                         {
                             // Read configuration for interceptor class
@@ -55,6 +53,8 @@ namespace TrackIt.Business.Purchasing.PurchasingImpl
                                         "Service Interceptor type: " + interceptorClassName);
                                 }
                             }
+
+                            _interceptorClassInitialized = true;
                         }
                         catch (BaseException)
                         {

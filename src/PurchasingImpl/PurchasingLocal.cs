@@ -1443,7 +1443,7 @@ private string _implementationAssemblyVersion;
 	private PurchasingImpl GetImplementationInstance()
 	{	
 		PurchasingImpl instance = null;
-		InstanceCreationStrategyType strategyType = InstanceCreationStrategyType.ObjectPool;
+		InstanceCreationStrategyType strategyType = Purchasing.ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 		
 		if ( IsCreationStrategyInitialized == false )
 		{
