@@ -33,7 +33,6 @@ using TrackIt.Utility.Encryption;
 
 using Log = TrackIt.Utility.Common.Logging.Log;
 using SoftwareLicensing = TrackIt.Business.SoftwareLicensing;
-using TrackIt.Core.DAO.SoftwareLicensing;
 using TrackIt.Core.DAO.Common;
 
 namespace TrackIt.Business.Purchasing
@@ -190,12 +189,12 @@ namespace TrackIt.Business.Purchasing
 
                     if (localizer.HasDefaultValue((short)IdLabelEnum.PURCHASING_USERINFO_DATEFIELD1, ref localizedMetadata))
                     {
-                        ((BOMCollection<MappedFieldHelper>)newOrder.UserDefinedFields[UserDefinedFieldType.DateField])[0].Value = DateTime.Now;
+                        newOrder.UserDefinedFields[UserDefinedFieldType.DateField][0].Value = DateTime.Now;
                     }
 
                     if (localizer.HasDefaultValue((short)IdLabelEnum.PURCHASING_USERINFO_DATEFIELD2, ref localizedMetadata))
                     {
-                        ((BOMCollection<MappedFieldHelper>)newOrder.UserDefinedFields[UserDefinedFieldType.DateField])[1].Value = DateTime.Now;
+                        newOrder.UserDefinedFields[UserDefinedFieldType.DateField][1].Value = DateTime.Now;
                     }
 
                     double dblValue;
@@ -204,7 +203,7 @@ namespace TrackIt.Business.Purchasing
                     if (localizer.HasDefaultValue((short)IdLabelEnum.PURCHASING_USERINFO_MONEYFIELD1, ref localizedMetadata) &&
                         double.TryParse(localizedMetadata.Metadata.DefaultValue, out dblValue))
                     {
-                        ((BOMCollection<MappedFieldHelper>)newOrder.UserDefinedFields[UserDefinedFieldType.MoneyField])[0].Value = dblValue;
+                        newOrder.UserDefinedFields[UserDefinedFieldType.MoneyField][0].Value = dblValue;
                     }
 
                     if (localizer.HasDefaultValue((short)IdLabelEnum.PURCHASING_VENDORINFO_FAXNUMBER, ref localizedMetadata))
@@ -217,7 +216,7 @@ namespace TrackIt.Business.Purchasing
                         int intValue;
                         if (int.TryParse(localizedMetadata.Metadata.DefaultValue, out intValue))
                         {
-                            ((BOMCollection<MappedFieldHelper>)newOrder.UserDefinedFields[UserDefinedFieldType.NumberField])[0].Value = intValue;
+                            newOrder.UserDefinedFields[UserDefinedFieldType.NumberField][0].Value = intValue;
                         }
                     }
 
@@ -287,22 +286,22 @@ namespace TrackIt.Business.Purchasing
 
                     if (localizer.HasDefaultValue((short)IdLabelEnum.PURCHASING_USERINFO_TEXTFIELD1, ref localizedMetadata))
                     {
-                        ((BOMCollection<MappedFieldHelper>)newOrder.UserDefinedFields[UserDefinedFieldType.TextField])[0].Value = localizedMetadata.Metadata.DefaultValue;
+                        newOrder.UserDefinedFields[UserDefinedFieldType.TextField][0].Value = localizedMetadata.Metadata.DefaultValue;
                     }
 
                     if (localizer.HasDefaultValue((short)IdLabelEnum.PURCHASING_USERINFO_TEXTFIELD2, ref localizedMetadata))
                     {
-                        ((BOMCollection<MappedFieldHelper>)newOrder.UserDefinedFields[UserDefinedFieldType.TextField])[1].Value = localizedMetadata.Metadata.DefaultValue;
+                        newOrder.UserDefinedFields[UserDefinedFieldType.TextField][1].Value = localizedMetadata.Metadata.DefaultValue;
                     }
 
                     if (localizer.HasDefaultValue((short)IdLabelEnum.PURCHASING_USERINFO_TEXTFIELD3, ref localizedMetadata))
                     {
-                        ((BOMCollection<MappedFieldHelper>)newOrder.UserDefinedFields[UserDefinedFieldType.TextField])[2].Value = localizedMetadata.Metadata.DefaultValue;
+                        newOrder.UserDefinedFields[UserDefinedFieldType.TextField][2].Value = localizedMetadata.Metadata.DefaultValue;
                     }
 
                     if (localizer.HasDefaultValue((short)IdLabelEnum.PURCHASING_USERINFO_TEXTFIELD4, ref localizedMetadata))
                     {
-                        ((BOMCollection<MappedFieldHelper>)newOrder.UserDefinedFields[UserDefinedFieldType.TextField])[3].Value = localizedMetadata.Metadata.DefaultValue;
+                        newOrder.UserDefinedFields[UserDefinedFieldType.TextField][3].Value = localizedMetadata.Metadata.DefaultValue;
                     }
 
                     if (localizer.HasDefaultValue((short)IdLabelEnum.PURCHASING_VENDORINFO_VENDOR, ref localizedMetadata))
@@ -773,7 +772,7 @@ namespace TrackIt.Business.Purchasing
                     // The two true arguments ask Clone for a full copy, which includes the line
                     // items. Those copied line items are either cleared or reset in the branch
                     // below.
-                    PurchaseOrder newOrder = lockedPurchaseOrder.Clone(true, true) as PurchaseOrder;
+                    PurchaseOrder newOrder = lockedPurchaseOrder.Clone(true, true);
 
                     newOrder.CreatedDate = DateTime.Now;
                     newOrder.ReceivedDate = null;
@@ -1114,7 +1113,7 @@ namespace TrackIt.Business.Purchasing
             /// </summary>
             private void CopyAttachment(PurchaseOrder purchaseOrder, string attachmentName, IdCollection purchaseOrderIds)
             {
-                string srcName = FileStoragePath.GetFileStoragePath((int)purchaseOrder.Id, attachmentName);
+                string srcName = FileStoragePath.GetFileStoragePath(purchaseOrder.Id, attachmentName);
 
                 ICollection<string> destNames = FileStoragePath.GetFileStoragePaths(purchaseOrderIds);
 
@@ -1295,7 +1294,7 @@ namespace TrackIt.Business.Purchasing
             {
                 try
                 {
-                    return (PurchaseOrder)PurchaseOrderDAO.Instance().CreateAndLoad(
+                    return PurchaseOrderDAO.Instance().CreateAndLoad(
                         session,
                         o);
                 }
@@ -1335,7 +1334,7 @@ namespace TrackIt.Business.Purchasing
             {
                 try
                 {
-                    return (PurchaseOrder)PurchaseOrderDAO.Instance().Retrieve(
+                    return PurchaseOrderDAO.Instance().Retrieve(
                         session,
                         id);
                 }
@@ -1360,7 +1359,7 @@ namespace TrackIt.Business.Purchasing
             {
                 try
                 {
-                    return (PurchaseOrder)PurchaseOrderDAO.Instance().Retrieve(
+                    return PurchaseOrderDAO.Instance().Retrieve(
                         session,
                         id,
                         obtainLock);
@@ -1501,7 +1500,7 @@ namespace TrackIt.Business.Purchasing
             {
                 try
                 {
-                    return (LineItem)LineItemDAO.Instance().CreateAndLoad(
+                    return LineItemDAO.Instance().CreateAndLoad(
                         session,
                         o);
                 }
@@ -1541,7 +1540,7 @@ namespace TrackIt.Business.Purchasing
             {
                 try
                 {
-                    return (LineItem)LineItemDAO.Instance().Retrieve(
+                    return LineItemDAO.Instance().Retrieve(
                         session,
                         id);
                 }
