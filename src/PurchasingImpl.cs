@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
-using System.Text;
 using System.Globalization;
 
 using TrackIt.Business.Inventory;
@@ -825,19 +824,15 @@ namespace TrackIt.Business.Purchasing
 
                 Message message = new Message();
 
-                StringBuilder sb = new StringBuilder();
-
                 /*
                  * set the subject to the ellipsis
                  */
                 message.Subject = Ellipsis;
 
-                sb.Append(Ellipsis);
-
                 /*
                  * add a body to the message
                  */
-                message.Body = sb.ToString();
+                message.Body = Ellipsis;
 
                 /*
                  * return the message

@@ -36,8 +36,7 @@ namespace TrackIt.Business.Purchasing.PurchasingImpl
                         try
                         {
                             // Read configuration for interceptor class
-                            string interceptorClassName = null;
-                            interceptorClassName = Purchasing.ConfigurationManager.DeploymentSpec.InterceptorClass;
+                            string interceptorClassName = Purchasing.ConfigurationManager.DeploymentSpec.InterceptorClass;
 
                             // An empty or missing setting leaves the type null, so the default
                             // hook is used.
