@@ -1094,11 +1094,11 @@ namespace TrackIt.Business.Purchasing
 
             private void DeleteAttachments(PurchaseOrder purchaseOrder)
             {
-                using (TrackIt.Core.FileStorage.FileStorage _fileStorageAccess = TrackIt.Core.FileStorage.FileStorageFactory.GetInstance(null))
+                using (FileStorage fileStorage = FileStorageFactory.GetInstance(null))
                 {
                     // All attachments of an order sit under one folder named after the order's Id,
                     // so the whole folder is deleted at once.
-                    _fileStorageAccess.Delete("PurchaseOrderRepository", purchaseOrder.Id.ToString());
+                    fileStorage.Delete("PurchaseOrderRepository", purchaseOrder.Id.ToString());
                 }
             }
 
