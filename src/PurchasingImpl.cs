@@ -57,7 +57,7 @@ namespace TrackIt.Business.Purchasing
             private Dictionary<int, SecurityCredentials> ThreadingContextMap = new Dictionary<int, SecurityCredentials>();
             private Object ContextMapLock = new Object();
 
-            #region Instance Purchasig Functionality Implementation
+            #region Instance Purchasing Functionality Implementation
 
             public override int GetNextPurchaseOrderNumber(DBSession session)
             {
@@ -951,7 +951,7 @@ namespace TrackIt.Business.Purchasing
                 ValueUtility.AssertNotNullObject("session", session);
 
                 /*
-                 * creeate a search handler
+                 * create a search handler
                  */
                 SearchHandler searchHandler = new SearchHandler(session.Credentials);
 
@@ -987,7 +987,7 @@ namespace TrackIt.Business.Purchasing
                 {
 
                     /*
-                     *  set the indentifier strings
+                     *  set the identifier strings
                      */
                     string purchaseOrderIds = "-1";
                     string lineItemIds = "-1";
